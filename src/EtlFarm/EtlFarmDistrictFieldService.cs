@@ -7,7 +7,6 @@ using GALREVAN.Dictionary.Business.ProvinceV2;
 using GALREVAN.Dictionary.Entities;
 using GALREVAN.Framework.Business;
 using GALREVAN.Framework.Common;
-using GALREVAN.Framework.Entities.Constants;
 using GALREVAN.Musurana.DB;
 using GALREVAN.ProductTraceability.ExtendBusiness.Helper;
 using GALREVAN.ProductTraceability.ExtendEntities;

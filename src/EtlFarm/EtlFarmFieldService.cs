@@ -2,7 +2,6 @@ using Dapper;
 using Microsoft.EntityFrameworkCore;
 using GALREVAN.BaseCategory.Business;
 using GALREVAN.Framework.Business;
-using GALREVAN.Framework.Entities.Constants;
 using GALREVAN.Musurana.DB;
 using GALREVAN.ProductTraceability.ExtendEntities;
 

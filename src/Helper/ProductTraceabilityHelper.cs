@@ -8,7 +8,7 @@ namespace GALREVAN.ProductTraceability.ExtendBusiness.Helper
         /// Builds a map from each category code to 0; Dictionary.Add throws if two categories share
         /// a code.
         /// </summary>
-        public static Dictionary<string, Object> DefaultDictionary(IEnumerable<BaseCategoryEntity> categoryEntities)
+        public static Dictionary<string, Object> DefaultDictionary(this IEnumerable<BaseCategoryEntity> categoryEntities)
         {
             var dic = new Dictionary<string, Object>();
             foreach (var item in categoryEntities)
