@@ -27,8 +27,8 @@ namespace GALREVAN.ProductTraceability.ExtendBusiness.ETLStatisticFarm
 		}
 
 		/// <summary>
-		/// Assigns the id only and returns the same entity; nothing is added to the context or
-		/// written here.
+		/// Stores the row under the application: a row already stored under the same id is updated,
+		/// otherwise the row is added.
 		/// </summary>
 		public async Task<ETLStatisticFarmWorkerEntity> SaveAsync(Guid applicationId, ETLStatisticFarmWorkerEntity etlStatisticFarmWorkerEntity)
 		{
@@ -36,6 +36,17 @@ namespace GALREVAN.ProductTraceability.ExtendBusiness.ETLStatisticFarm
 			// application gets the same id all day and a new one the next UTC day.
 			var id = GuidUtils.GenerateGuidFromString($"{applicationId}-{DateTime.UtcNow.ToString("yyyy-MM-dd")}-{etlStatisticFarmWorkerEntity.Name.ToUniqueName()}");
 			etlStatisticFarmWorkerEntity.Id = id;
+			etlStatisticFarmWorkerEntity.ApplicationId = applicationId;
+			var existEntity = await _dbContext.ETLStatisticFarmWorker.FirstOrDefaultAsync(x => x.Id == id);
+			if (existEntity is null)
+			{
+				_dbContext.ETLStatisticFarmWorker.Add(etlStatisticFarmWorkerEntity);
+			}
+			else
+			{
+				existEntity.SystemWorkerDataCount = etlStatisticFarmWorkerEntity.SystemWorkerDataCount;
+			}
+			await _dbContext.SaveChangesAsync();
 			return etlStatisticFarmWorkerEntity;
 		}
 	}

@@ -7,7 +7,7 @@ using GALREVAN.ProductTraceability.ExtendEntities;
 namespace GALREVAN.ProductTraceability.ExtendBusiness.EtlFarm
 {
     /// <summary>
-    /// Prepares farm-per-activity-field rows with Ids fixed per application, UTC day and field.
+    /// Stores farm-per-activity-field rows with Ids fixed per application, UTC day and field.
     /// </summary>
     public class EtlFarmFieldRepository : IEtlFarmFieldRepository
     {
@@ -42,11 +42,13 @@ namespace GALREVAN.ProductTraceability.ExtendBusiness.EtlFarm
                 Guid GeneratedId = GuidUtils.GenerateGuidFromString($"{applicationId}-{DateTime.UtcNow.ToString("yyyy-MM-dd")}-{item.FieldId}");
 
                 item.Id = GeneratedId;
+                existItem = await _dbContext.EtlFarmFieldEntities.FirstOrDefaultAsync(x => x.Id == GeneratedId);
 
-                // existItem is always null here, so every item is returned as is and nothing is
-                // read from or written to the database.
+                // A row stored under this Id (earlier the same UTC day) is updated; otherwise the item
+                // is added.
                 if (existItem is null)
                 {
+                    _dbContext.EtlFarmFieldEntities.Add(item);
                     result.Add(item);
                 }
 
@@ -61,6 +63,7 @@ namespace GALREVAN.ProductTraceability.ExtendBusiness.EtlFarm
                     result.Add(existItem);
                 }
             }
+            await _dbContext.SaveChangesAsync();
 
             return result;
         }

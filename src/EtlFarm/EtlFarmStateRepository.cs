@@ -7,7 +7,7 @@ using GALREVAN.ProductTraceability.ExtendEntities;
 namespace GALREVAN.ProductTraceability.ExtendBusiness.EtlFarm
 {
     /// <summary>
-    /// Prepares active or inactive farm rows with Ids fixed per application, UTC day and state
+    /// Stores active or inactive farm rows with Ids fixed per application, UTC day and state
     /// name.
     /// </summary>
     public class EtlFarmStateRepository : IEtlFarmStateRepository
@@ -34,11 +34,13 @@ namespace GALREVAN.ProductTraceability.ExtendBusiness.EtlFarm
                 Guid GeneratedId = GuidUtils.GenerateGuidFromString($"{applicationId}-{DateTime.UtcNow.ToString("yyyy-MM-dd")}-{item.Name.ToUniqueName()}");
 
                 item.Id = GeneratedId;
+                exitEntity = await _dbContext.EtlFarmStateReportEntities.FirstOrDefaultAsync(x => x.Id == GeneratedId);
 
-                // exitEntity is always null here, so every item is returned unchanged and nothing
-                // is saved.
+                // A row stored under this Id (earlier the same UTC day) is updated; otherwise the item
+                // is added.
                 if (exitEntity is null)
                 {
+                    _dbContext.EtlFarmStateReportEntities.Add(item);
                     result.Add(item);
                 }
 
@@ -54,6 +56,7 @@ namespace GALREVAN.ProductTraceability.ExtendBusiness.EtlFarm
 
                 }
             }
+            await _dbContext.SaveChangesAsync();
 
             return result;
         }
