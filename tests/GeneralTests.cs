@@ -101,5 +101,16 @@ namespace ExtendBusiness.Tests
             Assert.Equal(1, Sums(await service.GetAllAync("group-enterprise", new RequestUser { ListRoles = new List<string> { "20001" } }))["Trồng trọt|"]);
             Assert.Empty(await service.GetAllAync("no-such-type", new RequestUser { IsSuperUser = true }));
         }
+
+        [Fact]
+        public async Task RefreshAsync_WithoutApplicationsOrSourceRows_StoresOnlyTheFarmTotal()
+        {
+            using var host = new TestHost();
+
+            var saved = await host.Get<IGeneralService>().RefreshAsync(Array.Empty<Guid>());
+
+            Assert.Equal("farm-infomation", Assert.Single(saved).Paramater2);
+            Assert.Equal(0, saved.Single().Values);
+        }
     }
 }
