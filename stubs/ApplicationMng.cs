@@ -14,7 +14,6 @@ namespace GALREVAN.ApplicationMng.Entities
     public class SystemApplication
     {
         public Guid Id { get; set; }
-        public string Name { get; set; }
         public Guid? ParentId { get; set; }
         /// <summary>
         /// Metadata by key; "fieldValues" holds the ward code of the application.

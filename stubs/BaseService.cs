@@ -27,7 +27,6 @@ namespace GALREVAN.BaseService.Entities
     public class ResPartnerEntity : BaseEntity
     {
         public Guid Id { get; set; }
-        public string Name { get; set; }
         public string Type { get; set; }
         public string Ward { get; set; }
         public List<MetaField> MetadataObj { get; set; }

@@ -16,7 +16,6 @@ namespace GALREVAN.PIM.Entities
     public class ProductTemplate : BaseEntity
     {
         public Guid Id { get; set; }
-        public string Name { get; set; }
         public string Type { get; set; }
         public List<MetaField> MetadataContentObjs { get; set; }
     }

@@ -18,7 +18,6 @@ namespace GALREVAN.Dictionary.Entities
     {
         public Guid Id { get; set; }
         public string MaQuanHuyen { get; set; }
-        public string TenQuanHuyen { get; set; }
         public string MaTinhThanhPho { get; set; }
     }
 }

@@ -48,15 +48,11 @@ namespace GALREVAN.FileManagementService.Models
     public class NodeFullResponseModel
     {
         public Guid Id { get; set; }
-        public string Code { get; set; }
-        public string Name { get; set; }
-        public string Type { get; set; }
         public List<MetaField> MetadataObj { get; set; }
     }
 
     public class NodePageResponseModel
     {
-        public int TotalRecords { get; set; }
         public List<NodeFullResponseModel> Content { get; set; }
     }
 }
@@ -111,16 +107,11 @@ namespace GALREVAN.FileManagementService.Business
             {
                 nodes = nodes.Where(x => x.Type == query.Type);
             }
-            var total = await nodes.CountAsync();
             if (query.PageSize > 0)
             {
                 nodes = nodes.Take(query.PageSize);
             }
-            return new NodePageResponseModel
-            {
-                TotalRecords = total,
-                Content = (await nodes.ToListAsync()).Select(ToResponse).ToList()
-            };
+            return new NodePageResponseModel { Content = (await nodes.ToListAsync()).Select(ToResponse).ToList() };
         }
 
         public async Task<NodeFullResponseModel> SaveAsync(Guid applicationId, NodeEntity node, RequestUser actor)
@@ -160,14 +151,7 @@ namespace GALREVAN.FileManagementService.Business
 
         private static NodeFullResponseModel ToResponse(NodeEntity node)
         {
-            return new NodeFullResponseModel
-            {
-                Id = node.Id,
-                Code = node.Code,
-                Name = node.Name,
-                Type = node.Type,
-                MetadataObj = node.MetadataObj
-            };
+            return new NodeFullResponseModel { Id = node.Id, MetadataObj = node.MetadataObj };
         }
     }
 }

@@ -47,10 +47,10 @@ namespace ExtendBusiness.Tests
             var saved = await host.Get<ICooperativeImportService>().ImportExcel(host.AppB, new CooperativeServiceImportModel { File = Upload("bao-cao.xlsx"), Type = "statistical-report" }, actor);
 
             Assert.True(File.Exists(Path.Combine(host.Folder, "wwwroot", "imports", host.AppB.ToString(), "bao-cao.xlsx")));
-            Assert.Equal(new[] { "BC01", "BC02" }, saved.Select(x => x.Code));
             var nodes = host.Get<FileMngDataContext>().NodeEntities.Where(x => x.ApplicationId == host.AppB && x.Type == "statistical-report").ToList();
             var first = nodes.Single(x => x.Code == "BC01").MetadataObj.ToDictionary(x => x.FieldName, x => x.FieldValues);
-            Assert.Equal(2, nodes.Count);
+            Assert.Equal(nodes.Select(x => x.Id).OrderBy(x => x), saved.Select(x => x.Id).OrderBy(x => x));
+            Assert.Equal(new[] { "BC01", "BC02" }, nodes.Select(x => x.Code).OrderBy(x => x));
             Assert.Equal("2025", nodes.Single(x => x.Code == "BC01").Name);
             Assert.Equal(("2025", "Lan", "2025-06-30", "first", "cooperative-infomation"), (first["ReportYear"], first["ReportMaker"], first["ReportDate"], first["Note"], first["ReportType"]));
             Assert.Contains("\"trongtrot\":1", first["ReportDataFiled"]);
