@@ -25,10 +25,12 @@ namespace ExtendBusiness.Tests
         }
 
         /// <summary>
-        /// Villages of A: two of Gốm (A), one of Mây tre (B), one of Dệt with no classification.
+        /// Villages of A: two of Gốm (A), one of Mây tre (B), one of Dệt with no classification,
+        /// and one node without metadata.
         /// </summary>
         private static async Task Seed(TestHost host)
         {
+            await host.Get<INodeService>().SaveAsync(host.AppA, new NodeEntity { Type = Type, Name = "Không rõ" }, Actor);
             await Village(host, Type, "Gốm", "A", "Phường Một");
             await Village(host, Type, "Gốm", "A", "Xã Hai");
             await Village(host, Type, "Mây tre", "B", "Phường Một");
@@ -44,12 +46,12 @@ namespace ExtendBusiness.Tests
             await Seed(host);
             var service = host.Get<IETLCraftVillageService>();
 
-            Assert.Equal(4, (await service.SaveAsync(host.AppA, Type, Actor)).Count());
+            Assert.Equal(5, (await service.SaveAsync(host.AppA, Type, Actor)).Count());
             await Village(host, Type, "Gốm", "A", "Phường Một");
 
             Assert.Equal(new[] { "Gốm|A|3" }, Rows(await service.ListAllAsync(host.AppA, "A", Type, Actor)));
             Assert.Equal(new[] { "Mây tre|B|1" }, Rows(await service.ListAllAsync(host.AppA, "B")));
-            Assert.Equal(new[] { "Dệt||1" }, Rows(await service.ListAllAsync(host.AppA, null)));
+            Assert.Equal(new[] { "||0", "Dệt||1" }, Rows(await service.ListAllAsync(host.AppA, null)));
             Assert.Empty(await service.ListAllAsync(host.AppB, "A"));
         }
 
@@ -80,7 +82,7 @@ namespace ExtendBusiness.Tests
             var unclassified = await service.GetAllAsync(host.AppA, new ETLCraftVillageQueryModel { Type = Type }, Actor);
 
             Assert.Equal(new[] { "Gốm|A|2" }, Rows(classA));
-            Assert.Equal(new[] { "Dệt||1" }, Rows(unclassified));
+            Assert.Equal(new[] { "||0", "Dệt||1" }, Rows(unclassified));
             Assert.Empty(await service.ListAllAsync(host.AppA, "A"));
         }
 

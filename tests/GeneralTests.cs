@@ -1,8 +1,11 @@
+using GALREVAN.ApplicationMng.Db;
+using GALREVAN.ApplicationMng.Entities;
 using GALREVAN.BaseService.DB;
 using GALREVAN.BaseService.Entities;
 using GALREVAN.FileManagementService.DB;
 using GALREVAN.FileManagementService.Entities;
 using GALREVAN.Framework.Business;
+using GALREVAN.Framework.Entities.Metadata;
 using GALREVAN.Musurana.DB;
 using GALREVAN.Mussurana.Entities;
 using GALREVAN.ProductTraceability.ExtendBusiness.ETLGeneral;
@@ -100,6 +103,14 @@ namespace ExtendBusiness.Tests
             }, ward2);
             Assert.Equal(1, Sums(await service.GetAllAync("group-enterprise", new RequestUser { ListRoles = new List<string> { "20001" } }))["Trồng trọt|"]);
             Assert.Empty(await service.GetAllAync("no-such-type", new RequestUser { IsSuperUser = true }));
+
+            // A blank ward code covers the province: the rows carry each ward's code.
+            var appC = Guid.NewGuid();
+            host.Save<ApplicationMngDataContext>(new SystemApplication { Id = appC, ParentId = Root, MetadataObj = new ApplicationMetadata { ["fieldValues"] = " " } });
+            host.Save<BaseServiceDbContext>(new ResPartnerEntity { Id = Guid.NewGuid(), Type = "cooperative-infomation", ApplicationId = appC, Ward = "20002" });
+            var byWard = (await service.RefreshAsync(new[] { appC })).Where(x => x.Type == "enterprise-type-by-districts");
+            Assert.Equal(new[] { "20001", "20002" }, byWard.Select(x => x.WardCode).Distinct().OrderBy(x => x));
+            Assert.Equal(1, Sums(await service.GetAllAync("enterprise-type-by-districts", new RequestUser { ListRoles = new List<string> { "20002" } }))["Xã Hai|Hợp tác xã"]);
         }
 
         [Fact]

@@ -74,7 +74,7 @@ namespace ExtendBusiness.Tests
 
             using var stream = await host.Get<ICooperativeImportService>().DownloadTemplateExcel(host.AppA, new RequestUser());
 
-            var header = new XSSFWorkbook(new MemoryStream(stream.ToArray())).GetSheetAt(0).GetRow(0);
+            var header = new XSSFWorkbook(stream).GetSheetAt(0).GetRow(0);
             Assert.Equal(6, header.LastCellNum);
             Assert.StartsWith("Loại báo cáo", header.GetCell(0).StringCellValue);
         }

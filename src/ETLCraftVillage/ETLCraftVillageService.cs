@@ -60,7 +60,7 @@ namespace GALREVAN.ProductTraceability.ExtendBusiness.ETLCraftVillage
                 // nodes sharing an occupation get the same count. Example: three nodes with the
                 // same occupation each carry VillageCount 3. A node with no RuralOccupation gets
                 // Name "" and a count of zero.
-                etlcraftVillage.VillageCount = nodelist.Where(m => m.MetadataObj.Any(i => i.FieldName == "RuralOccupation"&&i.FieldValueTexts== etlcraftVillage.Name)).Count();
+                etlcraftVillage.VillageCount = nodelist.Where(m => m.MetadataObj?.Any(i => i.FieldName == "RuralOccupation"&&i.FieldValueTexts== etlcraftVillage.Name) == true).Count();
                 var saved = await _etlcraftVillageRepository.SaveAsync(applicationId, etlcraftVillage);
                 if (saved != null)
                 {
@@ -88,7 +88,7 @@ namespace GALREVAN.ProductTraceability.ExtendBusiness.ETLCraftVillage
                 etlcraftVillage.LastModifiedByUserId = actor.UserId;
                 etlcraftVillage.Name = item.MetadataObj?.Find(m => { return m.FieldName == "RuralOccupation"; })?.FieldValueTexts ?? "";
                 etlcraftVillage.Classify = item.MetadataObj?.Find(m => { return m.FieldName == "Classification"; })?.FieldValues ?? "";
-                etlcraftVillage.VillageCount = nodelist.Where(m => m.MetadataObj.Any(i => i.FieldName == "RuralOccupation" && i.FieldValueTexts == etlcraftVillage.Name)).Count();
+                etlcraftVillage.VillageCount = nodelist.Where(m => m.MetadataObj?.Any(i => i.FieldName == "RuralOccupation" && i.FieldValueTexts == etlcraftVillage.Name) == true).Count();
                 // Keeps the first entity for each Name and Classify pair, so each occupation
                 // appears once per classification.
                 var isExist = res?.Any(item => item.Name == etlcraftVillage.Name && item.Classify == etlcraftVillage.Classify);

@@ -265,7 +265,7 @@ public class GeneralService : IGeneralService
                         Values = cooperatives.Count(x => x.ApplicationId == applicationId && MatchLocationValue(x.Ward, ward)),
                         Type = "enterprise-type-by-districts",
                         ApplicationId = applicationId,
-                        WardCode = applicationWardCode ?? ward.WardCode
+                        WardCode = string.IsNullOrWhiteSpace(applicationWardCode) ? ward.WardCode : applicationWardCode
                     },
                     new ()
                     {
@@ -274,7 +274,7 @@ public class GeneralService : IGeneralService
                         Values = farms.Content.Count(x => MatchFarmLocation(x, applicationId, ward)),
                         Type = "enterprise-type-by-districts",
                         ApplicationId = applicationId,
-                        WardCode = applicationWardCode ?? ward.WardCode
+                        WardCode = string.IsNullOrWhiteSpace(applicationWardCode) ? ward.WardCode : applicationWardCode
                     },
                     new ()
                     {
@@ -283,7 +283,7 @@ public class GeneralService : IGeneralService
                         Values = craftVillages.Count(x => x.ApplicationId == applicationId && MatchMetadataLocation(x.MetadataObj, "Ward", ward)),
                         Type = "enterprise-type-by-districts",
                         ApplicationId = applicationId,
-                        WardCode = applicationWardCode ?? ward.WardCode
+                        WardCode = string.IsNullOrWhiteSpace(applicationWardCode) ? ward.WardCode : applicationWardCode
                     },
                     new ()
                     {
@@ -292,7 +292,7 @@ public class GeneralService : IGeneralService
                         Values = craftVillageIndustryInfos.Count(x => x.ApplicationId == applicationId && MatchLocationValue(x.Ward, ward)),
                         Type = "enterprise-type-by-districts",
                         ApplicationId = applicationId,
-                        WardCode = applicationWardCode ?? ward.WardCode
+                        WardCode = string.IsNullOrWhiteSpace(applicationWardCode) ? ward.WardCode : applicationWardCode
                     }
                 });
             }

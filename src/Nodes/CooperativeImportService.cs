@@ -143,13 +143,13 @@ namespace GALREVAN.ProductTraceability.ExtendBusiness.Nodes
                 template_document.Position = 0;
 
                 MemoryStream stream = new MemoryStream();
-                stream.Position = 0;
 
                 //Write the stream.
                 XSSFWorkbook doc = new XSSFWorkbook(template_document, false);
-                // Passing false keeps the memory stream open after writing so it can still be
-                // returned.
-                doc.Write(stream, false);
+                // Passing true (leaveOpen) keeps the memory stream open after writing so it can
+                // still be returned, rewound to its start.
+                doc.Write(stream, true);
+                stream.Position = 0;
                 doc.Close();
                 return stream;
             }
