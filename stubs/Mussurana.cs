@@ -28,6 +28,10 @@ namespace GALREVAN.Mussurana.Models
 {
     public class FarmQueryModel
     {
+        /// <summary>
+        /// Farms in the page: 20 unless the caller asks for another size.
+        /// </summary>
+        public int PageSize { get; set; } = 20;
     }
 
     public class FarmPageResponseModel
@@ -54,7 +58,8 @@ namespace GALREVAN.Mussurana.Business
     public interface IFarmService
     {
         /// <summary>
-        /// The farms of the application and of its child applications.
+        /// The first page of the farms of the application and of its child applications, and how
+        /// many there are in all.
         /// </summary>
         Task<FarmPageResponseModel> GetPageAsync(Guid applicationId, FarmQueryModel query);
     }
@@ -74,8 +79,8 @@ namespace GALREVAN.Mussurana.Business
         {
             var applicationIds = await _applicationContext.Applications.Where(x => x.ParentId == applicationId).Select(x => x.Id).ToListAsync();
             applicationIds.Add(applicationId);
-            var farms = await _dbContext.Farms.Where(x => applicationIds.Contains(x.ApplicationId)).ToListAsync();
-            return new FarmPageResponseModel { TotalRecords = farms.Count, Content = farms };
+            var farms = _dbContext.Farms.Where(x => applicationIds.Contains(x.ApplicationId));
+            return new FarmPageResponseModel { TotalRecords = await farms.CountAsync(), Content = await farms.OrderBy(x => x.Id).Take(query.PageSize).ToListAsync() };
         }
     }
 }

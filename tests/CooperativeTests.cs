@@ -67,7 +67,7 @@ namespace ExtendBusiness.Tests
             using var host = new TestHost();
             Seed(host);
 
-            var scale = await host.Get<ICooperativeService>().GetScaleAsync(new[] { host.AppA }, new CooperativeStatisticQueryModel(), new RequestUser());
+            var scale = await host.Get<ICooperativeService>().GetScaleAsync(new[] { host.AppA }, new CooperativeStatisticQueryModel(), new RequestUser { IsSuperUser = true });
 
             Assert.Equal(new Dictionary<string, int> { ["1-10"] = 1, ["10-20"] = 1, ["21-50"] = 1 }, Counts(scale));
         }
@@ -78,9 +78,14 @@ namespace ExtendBusiness.Tests
             using var host = new TestHost();
             Seed(host);
 
-            var models = await host.Get<ICooperativeService>().GetByModelAsync(new[] { host.AppA }, new CooperativeStatisticQueryModel(), new RequestUser { ListRoles = new List<string> { "20002" } });
+            var service = host.Get<ICooperativeService>();
+
+            var models = await service.GetByModelAsync(new[] { host.AppA }, new CooperativeStatisticQueryModel(), new RequestUser { ListRoles = new List<string> { "20002" } });
 
             Assert.Equal(new Dictionary<string, int> { ["Dịch vụ"] = 1, ["Sản xuất"] = 1 }, Counts(models));
+            // Roles that are no ward give no cooperatives, unless the user is a super user.
+            Assert.All(await service.GetByModelAsync(new[] { host.AppA }, new CooperativeStatisticQueryModel(), new RequestUser { ListRoles = new List<string> { "admin" } }), x => Assert.Equal(0, x.Value));
+            Assert.Equal(2, Counts(await service.GetByModelAsync(new[] { host.AppA }, new CooperativeStatisticQueryModel(), new RequestUser { IsSuperUser = true }))["Dịch vụ"]);
         }
 
         [Fact]
@@ -91,7 +96,7 @@ namespace ExtendBusiness.Tests
             var service = host.Get<ICooperativeService>();
             var apps = new[] { host.AppA };
 
-            var byWard = await service.GetByFieldOfActivityAsync(apps, new CooperativeStatisticQueryModel { Wards = new List<string> { "20001" }, Districts = new List<string> { host.Ward2.Id.ToString() } }, new RequestUser());
+            var byWard = await service.GetByFieldOfActivityAsync(apps, new CooperativeStatisticQueryModel { Wards = new List<string> { "20001" }, Districts = new List<string> { host.Ward2.Id.ToString() } }, new RequestUser { IsSuperUser = true });
             var narrowed = await service.GetByFieldOfActivityAsync(apps, new CooperativeStatisticQueryModel { Wards = new List<string> { "20001" } }, new RequestUser { ListRoles = new List<string> { "20002" } });
 
             Assert.Equal(new Dictionary<string, int> { ["Trồng trọt"] = 2, ["Chăn nuôi"] = 0 }, Counts(byWard));
@@ -108,7 +113,8 @@ namespace ExtendBusiness.Tests
                 new BaseCategoryEntity { Id = fair, Name = "Khá", Type = "category-classification", ApplicationId = Root });
             NodeEntity Report(Guid result, int year) => new NodeEntity { Id = Guid.NewGuid(), Type = "rating-result-report", ApplicationId = host.AppA,
                 MetadataObj = Meta(("AssessmentResult", result.ToString(), null), ("ReportYear", year.ToString(), null)) };
-            host.Save<FileMngDataContext>(Report(good, DateTime.Now.Year), Report(good, DateTime.Now.Year), Report(fair, DateTime.Now.Year - 1));
+            host.Save<FileMngDataContext>(Report(good, DateTime.Now.Year), Report(good, DateTime.Now.Year), Report(fair, DateTime.Now.Year - 1),
+                new NodeEntity { Id = Guid.NewGuid(), Type = "rating-result-report", ApplicationId = host.AppA });
 
             var rating = await host.Get<ICooperativeService>().GetByRatingAsync(new[] { host.AppA }, new CooperativeStatisticQueryModel(), new RequestUser());
 

@@ -44,6 +44,7 @@ namespace ExtendBusiness.Tests
         {
             using var host = new TestHost();
             await Seed(host);
+            await host.Get<IETLCraftVillageRepository>().SaveAsync(host.AppB, new ETLCraftVillageEntity { ApplicationId = host.AppB, Name = "Gốm", Classify = "A", VillageCount = 9 });
             var service = host.Get<IETLCraftVillageService>();
 
             Assert.Equal(5, (await service.SaveAsync(host.AppA, Type, Actor)).Count());
@@ -52,7 +53,7 @@ namespace ExtendBusiness.Tests
             Assert.Equal(new[] { "Gốm|A|3" }, Rows(await service.ListAllAsync(host.AppA, "A", Type, Actor)));
             Assert.Equal(new[] { "Mây tre|B|1" }, Rows(await service.ListAllAsync(host.AppA, "B")));
             Assert.Equal(new[] { "||0", "Dệt||1" }, Rows(await service.ListAllAsync(host.AppA, null)));
-            Assert.Empty(await service.ListAllAsync(host.AppB, "A"));
+            Assert.Equal(new[] { "Gốm|A|9" }, Rows(await service.ListAllAsync(host.AppB, "A")));
         }
 
         [Fact]
@@ -64,11 +65,14 @@ namespace ExtendBusiness.Tests
             var repository = host.Get<IETLCraftVillageRepository>();
             ETLCraftVillageEntity Summary(string name, string classify, int count) => new ETLCraftVillageEntity { ApplicationId = host.AppA, Name = name, Classify = classify, VillageCount = count };
 
+            await repository.SaveAsync(host.AppB, new[] { new ETLCraftVillageEntity { ApplicationId = host.AppB, Name = "Sơn mài", Classify = "A", VillageCount = 5 } });
+
             var saved = await repository.SaveAsync(host.AppA, new[] { Summary("Gốm", "A", 7), Summary("Sơn mài", "A", 1), Summary("Mây tre", "A", 4) });
 
             Assert.Equal(3, saved.Count());
             Assert.Equal(new[] { "Gốm|A|7", "Mây tre|A|4", "Sơn mài|A|1" }, Rows(await repository.ListAllAsync(host.AppA, "A")));
             Assert.Equal(new[] { "Mây tre|B|1" }, Rows(await repository.ListAllAsync(host.AppA, "B")));
+            Assert.Equal(new[] { "Sơn mài|A|5" }, Rows(await repository.ListAllAsync(host.AppB, "A")));
         }
 
         [Fact]

@@ -1,6 +1,8 @@
 using System.Text.Json;
 using GALREVAN.BaseService.DB;
 using GALREVAN.BaseService.Entities;
+using GALREVAN.Dictionary.DbSqlServer;
+using GALREVAN.Dictionary.Entities;
 using GALREVAN.FileManagementService.DB;
 using GALREVAN.FileManagementService.Entities;
 using GALREVAN.Framework.Business;
@@ -63,12 +65,15 @@ namespace ExtendBusiness.Tests
         {
             using var host = new TestHost();
             Seed(host);
+            var hai = NewFarm(host.AppA, "Hai B", true, new WardV2Ref("", ""), null, "1");
+            hai.MetadataJson = JsonSerializer.Serialize(Meta(("ActivityField", Crops.ToString(), "Trồng trọt")));
+            host.Save<MussuranaPostgresDbContext>(hai);
             var service = host.Get<IEtlFarmFieldService>();
 
             var saved = await service.SaveAsync(host.AppA, Actor);
             var stored = await service.ListAllAsync(host.AppA, saved.Select(x => x.Id));
 
-            Assert.Equal(new[] { "Chăn nuôi|1", "Thủy sản|0", "Trồng trọt|2" }, stored.Select(x => $"{x.Name}|{x.Total}").OrderBy(x => x));
+            Assert.Equal(new[] { "Chăn nuôi|1", "Thủy sản|0", "Trồng trọt|3" }, stored.Select(x => $"{x.Name}|{x.Total}").OrderBy(x => x));
             Assert.Empty(await service.ListAllAsync(host.AppB, saved.Select(x => x.Id)));
         }
 
@@ -77,11 +82,16 @@ namespace ExtendBusiness.Tests
         {
             using var host = new TestHost();
             Seed(host);
+            // A second ward of the province with the same name as ward 1.
+            var twin = new WardV2 { Id = Guid.NewGuid(), WardCode = "20003", Name = host.Ward1.Name, ProvinceCode = "20" };
+            host.Save<DictionarySqlDbContext>(twin);
+            host.Save<MussuranaPostgresDbContext>(NewFarm(host.AppA, "Bảy", true, new WardV2Ref(twin.Id.ToString(), twin.Name), Fishery, "1"));
 
             var rows = await host.Get<IEtlFarmDistrictFieldService>().SaveAsync(host.AppA, Actor);
 
-            Assert.Equal(new[] { "Phường Một|CN=1,TS=0,TT=1", "Xã Hai|CN=0,TS=0,TT=1" },
-                rows.Select(x => $"{x.WardName}|{string.Join(",", x.ActivityFields.OrderBy(f => f.Key).Select(f => $"{f.Key}={f.Value}"))}").OrderBy(x => x));
+            Assert.Equal(new[] { "20001|CN=1,TS=0,TT=1", "20002|CN=0,TS=0,TT=1", "20003|CN=0,TS=1,TT=0" },
+                rows.Select(x => $"{new[] { host.Ward1, host.Ward2, twin }.Single(w => w.Id.ToString() == x.WardId).WardCode}|{string.Join(",", x.ActivityFields.OrderBy(f => f.Key).Select(f => $"{f.Key}={f.Value}"))}").OrderBy(x => x));
+            Assert.Equal(3, rows.Select(x => x.Id).Distinct().Count());
         }
 
         [Fact]

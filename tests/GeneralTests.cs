@@ -53,8 +53,10 @@ namespace ExtendBusiness.Tests
         {
             using var host = new TestHost();
             Seed(host);
+            // More farms of A in ward 1 than one default page of the farm service holds.
+            host.Save<MussuranaPostgresDbContext>(Enumerable.Range(0, 20).Select(_ => new Farm { Id = Guid.NewGuid(), ApplicationId = host.AppA, WardId = host.Ward1.Id.ToString() }).ToArray());
             host.Save<TraceabilityExtendDbConext>(
-                new ETLGeneralEntity { Paramater1 = "stale", Values = 9, Type = "total-statistics" },
+                new ETLGeneralEntity { Paramater1 = "stale", Values = 9, Type = "total-statistics", ApplicationId = host.AppB },
                 new ETLGeneralEntity { Paramater1 = "kept", Values = 9, Type = "cooperative-member" });
             var service = host.Get<IGeneralService>();
 
@@ -64,10 +66,10 @@ namespace ExtendBusiness.Tests
             Assert.Equal(4 * 2 + 3 + 1, totals.Count);
             Assert.All(totals.Where(x => x.ApplicationId == host.AppA), x => Assert.Equal("20001", x.WardCode));
             Assert.Equal(1, totals.Single(x => x.ApplicationId == host.AppB && x.WardCode == "20002" && x.Paramater2 == "farming-area").Values);
-            Assert.Equal(3, totals.Single(x => x.Paramater2 == "farm-infomation").Values);
+            Assert.Equal(23, totals.Single(x => x.Paramater2 == "farm-infomation").Values);
             var byWard = saved.Where(x => x.Type == "enterprise-type-by-districts").ToList();
             Assert.Equal(4 * 3, byWard.Count);
-            Assert.Equal(2, byWard.Single(x => x.ApplicationId == host.AppA && x.Paramater2 == "Trang trại").Values);
+            Assert.Equal(22, byWard.Single(x => x.ApplicationId == host.AppA && x.Paramater2 == "Trang trại").Values);
             Assert.Equal(new[] { 1, 1 }, saved.Where(x => x.Type == "group-enterprise").OrderBy(x => x.WardCode).Select(x => x.Values));
             var status = saved.Where(x => x.Type == "operational-status").ToDictionary(x => $"{x.WardCode}|{x.Paramater2}", x => x.Values);
             Assert.Equal(new Dictionary<string, int> { ["20001|New"] = 1, ["20001|Dissolution"] = 0, ["20002|New"] = 0, ["20002|Dissolution"] = 1 }, status);
@@ -79,7 +81,7 @@ namespace ExtendBusiness.Tests
                 ["Tổng số làng nghề|craft-village-information"] = 1,
                 ["Số CS NNNT|craft-village-industry-base"] = 1,
                 ["Số lượng vùng trồng|farming-area"] = 1,
-                ["Tổng số trang trại|farm-infomation"] = 3
+                ["Tổng số trang trại|farm-infomation"] = 23
             }, Sums(await service.GetAllAync("total-statistics", super)));
             Assert.Equal(9, Assert.Single(await service.GetAllAync("cooperative-member", super)).Value);
         }
@@ -103,14 +105,19 @@ namespace ExtendBusiness.Tests
             }, ward2);
             Assert.Equal(1, Sums(await service.GetAllAync("group-enterprise", new RequestUser { ListRoles = new List<string> { "20001" } }))["Trồng trọt|"]);
             Assert.Empty(await service.GetAllAync("no-such-type", new RequestUser { IsSuperUser = true }));
+            Assert.Empty(await service.GetAllAync("total-statistics", new RequestUser { ListRoles = new List<string> { "admin" } }));
 
-            // A blank ward code covers the province: the rows carry each ward's code.
+            // A blank ward code covers the province: the rows carry each ward's code. Refreshing C
+            // alone keeps the rows of A and B.
             var appC = Guid.NewGuid();
             host.Save<ApplicationMngDataContext>(new SystemApplication { Id = appC, ParentId = Root, MetadataObj = new ApplicationMetadata { ["fieldValues"] = " " } });
             host.Save<BaseServiceDbContext>(new ResPartnerEntity { Id = Guid.NewGuid(), Type = "cooperative-infomation", ApplicationId = appC, Ward = "20002" });
             var byWard = (await service.RefreshAsync(new[] { appC })).Where(x => x.Type == "enterprise-type-by-districts");
             Assert.Equal(new[] { "20001", "20002" }, byWard.Select(x => x.WardCode).Distinct().OrderBy(x => x));
-            Assert.Equal(1, Sums(await service.GetAllAync("enterprise-type-by-districts", new RequestUser { ListRoles = new List<string> { "20002" } }))["Xã Hai|Hợp tác xã"]);
+            Assert.Equal(1 + 1, Sums(await service.GetAllAync("enterprise-type-by-districts", new RequestUser { ListRoles = new List<string> { "20002" } }))["Xã Hai|Hợp tác xã"]);
+            var totals = Sums(await service.GetAllAync("total-statistics", new RequestUser { IsSuperUser = true }));
+            Assert.Equal(3 + 1, totals["Tổng số hợp tác xã|cooperative-infomation"]);
+            Assert.Equal(3, totals["Tổng số trang trại|farm-infomation"]);
         }
 
         [Fact]

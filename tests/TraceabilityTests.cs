@@ -82,8 +82,13 @@ namespace ExtendBusiness.Tests
             Assert.Equal(new Dictionary<string, int> { ["Tháng 3"] = 1 }, await Read(new RequestUser { ListRoles = new List<string> { "20001" } }));
             Assert.Equal(new Dictionary<string, int> { ["Tháng 6"] = 1 }, await Read(new RequestUser { ApplicationId = host.AppB }));
             Assert.Equal(new Dictionary<string, int> { ["Tháng 6"] = 1 }, await Read(new RequestUser { ApplicationId = host.AppB, ListRoles = new List<string> { "admin" } }));
-            Assert.Equal(new Dictionary<string, int> { ["Tổng số lô sản xuất"] = 3, ["Tổng số nhật ký sản xuất"] = 4, ["Tổng số sản phẩm"] = 3, ["Số DN/ HTX tham gia"] = 2, ["Tổng số tem đã kích hoạt"] = 3 },
-                await Read(new RequestUser { IsSuperUser = true }, "total-statistics", null));
+            var totals = new Dictionary<string, int> { ["Tổng số lô sản xuất"] = 3, ["Tổng số nhật ký sản xuất"] = 4, ["Tổng số sản phẩm"] = 3, ["Số DN/ HTX tham gia"] = 2, ["Tổng số tem đã kích hoạt"] = 3 };
+            Assert.Equal(totals, await Read(new RequestUser { IsSuperUser = true }, "total-statistics", null));
+
+            // Refreshing B alone keeps the rows of A.
+            await service.RefreshAsync(new[] { host.AppB });
+            Assert.Equal(totals, await Read(new RequestUser { IsSuperUser = true }, "total-statistics", null));
+            Assert.Equal(new Dictionary<string, int> { ["Tháng 3"] = 1 }, await Read(new RequestUser { ListRoles = new List<string> { "20001" } }));
         }
 
         [Fact]

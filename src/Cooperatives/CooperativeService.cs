@@ -227,8 +227,8 @@ namespace GALREVAN.ProductTraceability.ExtendBusiness.Cooperatives
         /// <returns>A task containing the i enumerable of ward v2.</returns>
         public virtual async Task<IEnumerable<GALREVAN.Dictionary.Entities.WardV2>> GetWardByRoleAsync(RequestUser actor)
         {
-            // A user with no roles gets no wards here. Further on, an empty ward list means no
-            // role filter is applied.
+            // A user with no roles gets no wards here. Further on, an empty ward list leaves a
+            // super user unrestricted and gives anyone else no cooperatives.
             if (actor.ListRoles == null || !actor.ListRoles.Any())
             {
                 return Enumerable.Empty<GALREVAN.Dictionary.Entities.WardV2>();
@@ -282,9 +282,9 @@ namespace GALREVAN.ProductTraceability.ExtendBusiness.Cooperatives
             var cooperativeInfo = await _generalRepository.ListAllRespartnerAsync(applicationIds, new List<string> { "cooperative-infomation" });
 
             // The role filter runs first and the request filter second, so a request can only
-            // narrow what the roles allow. If the role list is empty, nothing is restricted by
-            // role.
-            if (wardKeys.Any())
+            // narrow what the roles allow. Only a super user whose roles are no wards is not
+            // restricted by role.
+            if (wardKeys.Any() || !actor.IsSuperUser)
             {
                 // Records with a blank Ward are excluded whenever either filter applies.
                 cooperativeInfo = cooperativeInfo.Where(x => !string.IsNullOrWhiteSpace(x.Ward) && wardKeys.Contains(x.Ward));
@@ -356,8 +356,8 @@ namespace GALREVAN.ProductTraceability.ExtendBusiness.Cooperatives
             {
                 Label = category.Name,
                 Value = cooperativeRatingResult.Count(x =>
-                x.MetadataObj.FirstOrDefault(m => m.FieldName == "AssessmentResult")?.FieldValues == category.Id.ToString() &&
-                x.MetadataObj.FirstOrDefault(m => m.FieldName == "ReportYear")?.FieldValues == DateTime.Now.Year.ToString())
+                x.MetadataObj?.FirstOrDefault(m => m.FieldName == "AssessmentResult")?.FieldValues == category.Id.ToString() &&
+                x.MetadataObj?.FirstOrDefault(m => m.FieldName == "ReportYear")?.FieldValues == DateTime.Now.Year.ToString())
             });
         }
 

@@ -31,12 +31,12 @@ namespace GALREVAN.ProductTraceability.ExtendBusiness.ETLCraftVillage
         {
             var existingEntity = new ETLCraftVillageEntity();
             // For a new record, an Id is assigned before the lookup. If a record with the same
-            // Name and Classify already exists, that record keeps its own Id and the new one is
-            // not used. The lookup does not filter by application.
+            // Name and Classify already exists for this application, that record keeps its own Id
+            // and the new one is not used.
             if (etlcraftVillage.Id == Guid.Empty)
             {
                 etlcraftVillage.Id = Guid.NewGuid();
-                existingEntity = await _dbContext.ETLCraftVillage.FirstOrDefaultAsync(m => m.Name == etlcraftVillage.Name && m.Classify == etlcraftVillage.Classify);
+                existingEntity = await _dbContext.ETLCraftVillage.FirstOrDefaultAsync(m => m.ApplicationId == applicationId && m.Name == etlcraftVillage.Name && m.Classify == etlcraftVillage.Classify);
             }
             else
             {
@@ -44,14 +44,14 @@ namespace GALREVAN.ProductTraceability.ExtendBusiness.ETLCraftVillage
             }
             if (existingEntity != null)
             {
-                // All fields are copied onto the stored record, including CreatedByUserId.
-                // CreatedOnDate is not copied, so the stored value stays.
+                // All fields are copied onto the stored record, but CreatedByUserId only when it
+                // has none. CreatedOnDate is not copied, so the stored value stays.
                 existingEntity.ApplicationId = etlcraftVillage.ApplicationId;
                 existingEntity.Classify = etlcraftVillage.Classify;
                 existingEntity.Name = etlcraftVillage.Name;
                 existingEntity.VillageCount = etlcraftVillage.VillageCount;
                 existingEntity.LastModifiedOnDate = etlcraftVillage.LastModifiedOnDate;
-                existingEntity.CreatedByUserId = etlcraftVillage.CreatedByUserId;
+                existingEntity.CreatedByUserId ??= etlcraftVillage.CreatedByUserId;
                 existingEntity.LastModifiedByUserId = etlcraftVillage.LastModifiedByUserId;
                 _dbContext.ETLCraftVillage.Update(existingEntity);
             }
@@ -81,7 +81,7 @@ namespace GALREVAN.ProductTraceability.ExtendBusiness.ETLCraftVillage
                 if (entity.Id == Guid.Empty)
                 {
                     entity.Id = Guid.NewGuid();
-                    existingEntity = await _dbContext.ETLCraftVillage.FirstOrDefaultAsync(m => m.Name == entity.Name && m.Classify == entity.Classify);
+                    existingEntity = await _dbContext.ETLCraftVillage.FirstOrDefaultAsync(m => m.ApplicationId == applicationId && m.Name == entity.Name && m.Classify == entity.Classify);
                 }
                 else
                 {
@@ -94,7 +94,7 @@ namespace GALREVAN.ProductTraceability.ExtendBusiness.ETLCraftVillage
                     existingEntity.Name = entity.Name;
                     existingEntity.VillageCount = entity.VillageCount;
                     existingEntity.LastModifiedOnDate = entity.LastModifiedOnDate;
-                    existingEntity.CreatedByUserId = entity.CreatedByUserId;
+                    existingEntity.CreatedByUserId ??= entity.CreatedByUserId;
                     existingEntity.LastModifiedByUserId = entity.LastModifiedByUserId;
                     _dbContext.ETLCraftVillage.Update(existingEntity);
                     result.Add(existingEntity);

@@ -45,7 +45,7 @@ namespace GALREVAN.ProductTraceability.ExtendBusiness.ETLCraftVillage
             // Requests up to 10000 nodes in one page; nodes beyond that page are neither listed
             // nor counted.
             var queryModel = new NodeQueryModel() { PageSize = 10000,Type=type };
-            var nodelist = _nodeService.GetNodesByUserAsync(applicationId, actor, queryModel).Result.Content;
+            var nodelist = (await _nodeService.GetNodesByUserAsync(applicationId, actor, queryModel)).Content;
             foreach (var item in nodelist)
             {
                 var etlcraftVillage = new ETLCraftVillageEntity();
@@ -56,11 +56,12 @@ namespace GALREVAN.ProductTraceability.ExtendBusiness.ETLCraftVillage
                 etlcraftVillage.LastModifiedByUserId = actor.UserId;
                 etlcraftVillage.Name = item.MetadataObj?.Find(m => { return m.FieldName == "RuralOccupation"; })?.FieldValueTexts ?? "";
                 etlcraftVillage.Classify = item.MetadataObj?.Find(m => { return m.FieldName == "Classification"; })?.FieldValues ?? "";
-                // Counts every node in the list whose RuralOccupation text equals this Name, so
-                // nodes sharing an occupation get the same count. Example: three nodes with the
-                // same occupation each carry VillageCount 3. A node with no RuralOccupation gets
-                // Name "" and a count of zero.
-                etlcraftVillage.VillageCount = nodelist.Where(m => m.MetadataObj?.Any(i => i.FieldName == "RuralOccupation"&&i.FieldValueTexts== etlcraftVillage.Name) == true).Count();
+                // Counts every node in the list whose RuralOccupation text equals this Name and
+                // whose Classification equals this Classify, so nodes sharing both get the same
+                // count. Example: three nodes with the same occupation and classification each
+                // carry VillageCount 3. A node with no RuralOccupation gets Name "" and a count of zero.
+                etlcraftVillage.VillageCount = nodelist.Where(m => m.MetadataObj?.Any(i => i.FieldName == "RuralOccupation"&&i.FieldValueTexts== etlcraftVillage.Name) == true
+                    && (m.MetadataObj.Find(i => i.FieldName == "Classification")?.FieldValues ?? "") == etlcraftVillage.Classify).Count();
                 var saved = await _etlcraftVillageRepository.SaveAsync(applicationId, etlcraftVillage);
                 if (saved != null)
                 {
@@ -77,7 +78,7 @@ namespace GALREVAN.ProductTraceability.ExtendBusiness.ETLCraftVillage
         {
             var res = new List<ETLCraftVillageEntity>();
             var nodeQueryModel = new NodeQueryModel() { PageSize = 10000, Type = queryModel.Type };
-            var nodelist = _nodeService.GetNodesByUserAsync(applicationId, actor, nodeQueryModel).Result.Content;
+            var nodelist = (await _nodeService.GetNodesByUserAsync(applicationId, actor, nodeQueryModel)).Content;
             foreach (var item in nodelist)
             {
                 var etlcraftVillage = new ETLCraftVillageEntity();
@@ -88,7 +89,8 @@ namespace GALREVAN.ProductTraceability.ExtendBusiness.ETLCraftVillage
                 etlcraftVillage.LastModifiedByUserId = actor.UserId;
                 etlcraftVillage.Name = item.MetadataObj?.Find(m => { return m.FieldName == "RuralOccupation"; })?.FieldValueTexts ?? "";
                 etlcraftVillage.Classify = item.MetadataObj?.Find(m => { return m.FieldName == "Classification"; })?.FieldValues ?? "";
-                etlcraftVillage.VillageCount = nodelist.Where(m => m.MetadataObj?.Any(i => i.FieldName == "RuralOccupation" && i.FieldValueTexts == etlcraftVillage.Name) == true).Count();
+                etlcraftVillage.VillageCount = nodelist.Where(m => m.MetadataObj?.Any(i => i.FieldName == "RuralOccupation" && i.FieldValueTexts == etlcraftVillage.Name) == true
+                    && (m.MetadataObj.Find(i => i.FieldName == "Classification")?.FieldValues ?? "") == etlcraftVillage.Classify).Count();
                 // Keeps the first entity for each Name and Classify pair, so each occupation
                 // appears once per classification.
                 var isExist = res?.Any(item => item.Name == etlcraftVillage.Name && item.Classify == etlcraftVillage.Classify);

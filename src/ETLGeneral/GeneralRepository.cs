@@ -60,8 +60,10 @@ namespace GALREVAN.ProductTraceability.ExtendBusiness.ETLGeneral
             var data = await _dbContext.ETLGeneral
                 .Where(x => x.Type == model.Type)
                 .ToListAsync();
-            // A null or empty filter list means no filtering on that field.
-            if (model.WardCodes != null && model.WardCodes.Any())
+            // A null filter list means no filtering on that field. An empty ward list, as a user
+            // whose roles are no wards gets, matches no row; an empty application list filters
+            // nothing.
+            if (model.WardCodes != null)
             {
                 data = data.Where(x => model.WardCodes.Contains(x.WardCode)).ToList();
             }
@@ -99,11 +101,11 @@ namespace GALREVAN.ProductTraceability.ExtendBusiness.ETLGeneral
             return generals;
         }
 
-        public virtual async Task<IEnumerable<ETLGenteralResponse>> DeleteByTypeAsync(IEnumerable<string> types)
+        public virtual async Task<IEnumerable<ETLGenteralResponse>> DeleteByTypeAsync(IEnumerable<string> types, IEnumerable<Guid> applicationIds)
         {
             // Loads the matching rows first so they can be returned after deletion.
             var deleteGeneral = _dbContext.ETLGeneral
-                .Where(x => types.Contains(x.Type)).ToList();
+                .Where(x => types.Contains(x.Type) && applicationIds.Contains(x.ApplicationId)).ToList();
             if (deleteGeneral.Any())
             {
                 _dbContext.ETLGeneral.RemoveRange(deleteGeneral);
@@ -185,8 +187,8 @@ namespace GALREVAN.ProductTraceability.ExtendBusiness.ETLGeneral
 
         /// <summary>
         /// On failure the database name and error are written out, and the same query is retried on
-        /// a context from a new scope only to log its row count; the original exception is always
-        /// rethrown.
+        /// a context from a new scope only to log its row count, or its error if it fails too; the
+        /// original exception is always rethrown.
         /// </summary>
         public virtual async Task<IEnumerable<NodeEntity>> ListAllNodeAsync(IEnumerable<Guid> applicationIds, string type)
         {
@@ -198,11 +200,18 @@ namespace GALREVAN.ProductTraceability.ExtendBusiness.ETLGeneral
             {
                 Console.WriteLine("_dbNodeContext: " + _dbNodeContext.Database.GetDbConnection().Database);
                 Console.WriteLine("ex:" + ex.Message);
-                using (var scope = _serviceProvider.CreateScope())
+                try
                 {
-                    var newnode = scope.ServiceProvider.GetRequiredService<FileMngDataContext>();
-                    var data = await newnode.NodeEntities.Where(x => applicationIds.Contains(x.ApplicationId) && x.Type == type && !x.IsDeleted).ToListAsync();
-                    Console.WriteLine("dataCount: " + data.Count.ToString());
+                    using (var scope = _serviceProvider.CreateScope())
+                    {
+                        var newnode = scope.ServiceProvider.GetRequiredService<FileMngDataContext>();
+                        var data = await newnode.NodeEntities.Where(x => applicationIds.Contains(x.ApplicationId) && x.Type == type && !x.IsDeleted).ToListAsync();
+                        Console.WriteLine("dataCount: " + data.Count.ToString());
+                    }
+                }
+                catch (Exception retryEx)
+                {
+                    Console.WriteLine("retry ex:" + retryEx.Message);
                 }
                 throw;
             }

@@ -41,7 +41,7 @@ public class GeneralService : IGeneralService
     {
         var queryModel = new ETLGeneralQueryModel { Type = type };
         // Super users get no ward filter. Other users are limited to those of their role codes
-        // that exist as ward codes, and if none exist the filter list is empty.
+        // that exist as ward codes, and if none exist the filter list is empty and matches no row.
         if (!actor.IsSuperUser)
         {
             queryModel.WardCodes = await CheckRoleWardCodeAsync(actor.ListRoles);
@@ -52,15 +52,17 @@ public class GeneralService : IGeneralService
 
     public virtual async Task<IEnumerable<ETLGeneralEntity>> RefreshAsync(IEnumerable<Guid> applicationIds)
     {
-        // All four statistic types are deleted before any is rebuilt. If a later step throws, the
-        // deleted rows stay gone and only the steps that already finished have been saved.
+        // All four statistic types of these applications, and the farm total under the root
+        // application, are deleted before any is rebuilt. If a later step throws, the deleted
+        // rows stay gone and only the steps that already finished have been saved.
         await _generalRepository.DeleteByTypeAsync(new List<string>
         {
             "total-statistics",
             "enterprise-type-by-districts",
             "group-enterprise",
             "operational-status"
-        });
+        }, applicationIds);
+        await _generalRepository.DeleteByTypeAsync(new List<string> { "total-statistics" }, new[] { _applicationRoot.ApplicationIdRoot });
 
         var generals = new List<ETLGeneralEntity>();
 
@@ -232,7 +234,8 @@ public class GeneralService : IGeneralService
             applicationIds,
             new List<string> { "cooperative-infomation" });
 
-        var farms = await _farmService.GetPageAsync(_applicationRoot.ApplicationIdRoot, new FarmQueryModel());
+        // Every farm is asked for in one page, so the per-ward counts cover all of them.
+        var farms = await _farmService.GetPageAsync(_applicationRoot.ApplicationIdRoot, new FarmQueryModel { PageSize = int.MaxValue });
 
         var craftVillages = await _generalRepository.ListAllNodeAsync(applicationIds, "craft-village-information");
 

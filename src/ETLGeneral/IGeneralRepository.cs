@@ -34,10 +34,10 @@ namespace GALREVAN.ProductTraceability.ExtendBusiness.ETLGeneral
         /// </summary>
         Task<List<string>> CheckRoleWardCodeAsync(List<string> codes);
         /// <summary>
-        /// Removes all stored rows of the given types, used before rewriting them so old figures do
-        /// not sum with new.
+        /// Removes the stored rows of the given types and applications, used before rewriting them
+        /// so old figures do not sum with new.
         /// </summary>
-        Task<IEnumerable<ETLGenteralResponse>> DeleteByTypeAsync(IEnumerable<string> type);
+        Task<IEnumerable<ETLGenteralResponse>> DeleteByTypeAsync(IEnumerable<string> type, IEnumerable<Guid> applicationIds);
         /// <summary>
         /// Kept for existing callers; ward-code checking replaces district-code checking.
         /// </summary>

@@ -59,12 +59,12 @@ namespace GALREVAN.ProductTraceability.ExtendBusiness.ETLTraceability
         }
 
         /// <summary>
-        /// Removes every row whose type is in the list and returns the removed rows mapped, or null
-        /// when none matched.
+        /// Removes every row of the listed applications whose type is in the list and returns the
+        /// removed rows mapped, or null when none matched.
         /// </summary>
-        public virtual async Task<IEnumerable<TraceabilityResponse>> DeleteByTypeAsync(IEnumerable<string> types)
+        public virtual async Task<IEnumerable<TraceabilityResponse>> DeleteByTypeAsync(IEnumerable<string> types, IEnumerable<Guid> applicationIds)
         {
-            var data = _dbContext.ETLTraceability.Where(x => types.Contains(x.Type)).ToList();
+            var data = _dbContext.ETLTraceability.Where(x => types.Contains(x.Type) && applicationIds.Contains(x.ApplicationId)).ToList();
             if (data.Any())
             {
                 _dbContext.ETLTraceability.RemoveRange(data);

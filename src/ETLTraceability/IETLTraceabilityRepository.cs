@@ -12,9 +12,10 @@ namespace GALREVAN.ProductTraceability.ExtendBusiness.ETLTraceability
     {
         Task<IEnumerable<TraceabilityResponse>> GetAllAync(ETLTraceabilityQueryModel model);
         /// <summary>
-        /// Removes stored rows of the given types so a rebuild replaces rather than adds to them.
+        /// Removes stored rows of the given types and applications so a rebuild replaces rather
+        /// than adds to them.
         /// </summary>
-        Task<IEnumerable<TraceabilityResponse>> DeleteByTypeAsync(IEnumerable<string> types);
+        Task<IEnumerable<TraceabilityResponse>> DeleteByTypeAsync(IEnumerable<string> types, IEnumerable<Guid> applicationIds);
         Task<IEnumerable<ETLTraceabilityEntity>> SaveAsync(IEnumerable<ETLTraceabilityEntity> diaryTraceabilitys);
     }
 }

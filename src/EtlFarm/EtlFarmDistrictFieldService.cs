@@ -97,7 +97,7 @@ GROUP BY ""WardId"",""WardName""
                     LastModifiedByUserId = actor.UserId,
                     ActivityFields =
                         ProductTraceabilityHelper.DefaultDictionary(fields),
-                    Id = GuidUtils.GenerateGuidFromString($"{applicationId}{x.Name}"),
+                    Id = GuidUtils.GenerateGuidFromString($"{applicationId}{x.Id}"),
                 })
                 .ToList();
 
@@ -110,12 +110,12 @@ GROUP BY ""WardId"",""WardName""
             foreach (dynamic item in queryResult)
             {
                 IDictionary<string, object>? dict = item as IDictionary<string, object>;
-                string? wardName = dict?["WardName"]?.ToString();
+                string? wardId = dict?["WardId"]?.ToString();
 
-                // Query rows are matched to wards by name only; a ward name absent from the seeded
-                // list is dropped.
+                // Query rows are matched to wards by Id, so wards sharing a name stay apart; a ward
+                // absent from the seeded list is dropped.
                 EtlFarmDistrictFieldEntity? add = entities.FirstOrDefault(x =>
-                    x.WardName == wardName
+                    x.WardId == wardId
                 );
 
                 if (add != null)

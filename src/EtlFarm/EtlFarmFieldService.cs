@@ -70,8 +70,8 @@ GROUP BY
 
             foreach (BaseService.Entities.BaseCategoryEntity categoryActivityField in categoryActivityFields)
             {
-                // Totals are taken by FieldId; query rows for ids with no matching category are
-                // dropped.
+                // Totals are taken by FieldId and summed over the query rows that differ only in
+                // their stored name text; query rows for ids with no matching category are dropped.
                 EtlFarmFieldEntity? find = etlFarmFields
                     .FirstOrDefault(x => x.FieldId == categoryActivityField.Id);
 
@@ -84,6 +84,7 @@ GROUP BY
                         Total = 0,
                     };
                 }
+                find.Total = etlFarmFields.Where(x => x.FieldId == categoryActivityField.Id).Sum(x => x.Total);
                 // The category name overrides the FieldValueTexts name from the query.
                 find.Name = categoryActivityField.Name;
                 find.ApplicationId = applicationId;

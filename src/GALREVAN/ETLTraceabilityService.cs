@@ -91,11 +91,12 @@ namespace GALREVAN
         /// </summary>
         public virtual async Task<IEnumerable<ETLTraceabilityEntity>> RefreshAsync(IEnumerable<Guid> applicationIds)
         {
-            // All four statistic types are deleted for every application before any are rebuilt,
-            // so a failure in a later Save step leaves those types empty rather than stale; the
-            // delete is not limited to applicationIds, so applications left out of the list lose
-            // their rows too.
-            await _eTLTraceabilityRepository.DeleteByTypeAsync(new List<string> { "total-statistics", "diary-month", "product-type", "qr-month" });
+            // All four statistic types of these applications, and the participating business
+            // total under the root application, are deleted before any are rebuilt, so a failure
+            // in a later Save step leaves those types empty rather than stale; applications left
+            // out of the list keep their rows.
+            await _eTLTraceabilityRepository.DeleteByTypeAsync(new List<string> { "total-statistics", "diary-month", "product-type", "qr-month" }, applicationIds);
+            await _eTLTraceabilityRepository.DeleteByTypeAsync(new List<string> { "total-statistics" }, new[] { _applicationRoot.ApplicationIdRoot });
             List<ETLTraceabilityEntity> traceabilityEntity = new List<ETLTraceabilityEntity>();
 
             // Each step loads its own data and saves its own rows, so the order of these calls
@@ -339,11 +340,11 @@ namespace GALREVAN
                 string wardCode = await GetWardCodeByApplicatonId(applicationId);
                 var listModifiedDate = QREntity
                     .Where(x => x.ApplicationId == applicationId)
-                    .Select(x => x.LastModifiedOnDate);
+                    .Select(x => x.LastModifiedOnDate)
+                    .Where(d => d != null);
 
-                // A QR entity with a null LastModifiedOnDate is counted under year 0, month 0.
-                // Year 0 then gets twelve zero rows, and the month-0 group never joins to a month
-                // in 1..12, so those entities appear in no row.
+                // A QR entity with a null LastModifiedOnDate is left out, as packaging lots with no
+                // date are in SaveDiaryMonthAsync, so it appears in no row.
                 var years = listModifiedDate.Select(d => d?.Year ?? 0).Distinct().ToList();
                 var listData = listModifiedDate
                     .GroupBy(r => new { Year = r?.Year ?? 0, Month = r?.Month ?? 0 })
@@ -364,7 +365,7 @@ namespace GALREVAN
                             Count = dataGroup.FirstOrDefault()?.Count ?? 0
                         })
                         .ToList();
-                // list is empty only when the application has no QR entities at all; in that case
+                // list is empty only when the application has no dated QR entities; in that case
                 // no qr-month rows are written for it.
                 if (list != null && list.Any())
                 {
