@@ -12,11 +12,8 @@ using System.Collections.Generic;
 using System.Dynamic;
 using System.Linq;
 using System.Threading.Tasks;
-namespace GALREVAN
-.ProductTraceability.ExtendBusiness.ETLTraceability
+namespace GALREVAN.ProductTraceability.ExtendBusiness.ETLTraceability
 {
-    
-
     /// <summary>
     /// Dịch vụ lấy dữ liệu tình hình sử dụng
     /// </summary>
