@@ -70,7 +70,7 @@ namespace GALREVAN.ProductTraceability.ExtendBusiness.Cooperatives
                 {
                     // A cooperative's Ward field may hold either the ward code or the ward Id as
                     // text, so both forms are accepted here.
-                    var obj = cooperativeInfo.Where(x => MatchWard(x.Ward, ward));
+                    var wardCooperatives = cooperativeInfo.Where(x => MatchWard(x.Ward, ward));
                     foreach (var category in categories)
                     {
                         // Member totals are summed per ward and activity field. A MemberQuantity
@@ -78,7 +78,7 @@ namespace GALREVAN.ProductTraceability.ExtendBusiness.Cooperatives
                         // request. A combination with no cooperatives still yields a row with
                         // value 0.
                         int addValue = 0;
-                        var dataFiltered = obj.Where(x => x?.MetadataObj?.FirstOrDefault(m => m is not null && m.FieldName == "FieldOfActivity")?.FieldValues == category.Id.ToString()).ToList();
+                        var dataFiltered = wardCooperatives.Where(x => x?.MetadataObj?.FirstOrDefault(m => m is not null && m.FieldName == "FieldOfActivity")?.FieldValues == category.Id.ToString()).ToList();
                         foreach (var item in dataFiltered)
                         {
                             string metaField = item?.MetadataObj?.FirstOrDefault(m => m is not null && m.FieldName == "MemberQuantity")?.FieldValues;
@@ -105,14 +105,14 @@ namespace GALREVAN.ProductTraceability.ExtendBusiness.Cooperatives
             // cooperatives in that ward and activity field.
             foreach (var ward in wards)
             {
-                var obj = cooperativeInfo.Where(x => MatchWard(x.Ward, ward));
+                var wardCooperatives = cooperativeInfo.Where(x => MatchWard(x.Ward, ward));
                 foreach (var category in categories)
                 {
                     statistics.Add(new CooperativeStatisticResponse
                     {
                         WardCode = ward.WardCode,
                         Label = ward.Name,
-                        Value = obj.Count(x => x?.MetadataObj?.FirstOrDefault(m => m is not null && m.FieldName == "FieldOfActivity")?.FieldValues == category.Id.ToString()),
+                        Value = wardCooperatives.Count(x => x?.MetadataObj?.FirstOrDefault(m => m is not null && m.FieldName == "FieldOfActivity")?.FieldValues == category.Id.ToString()),
                         Type = category.Name
                     });
                 }
@@ -182,7 +182,7 @@ namespace GALREVAN.ProductTraceability.ExtendBusiness.Cooperatives
                 var membersNumTo = resultItem.MetadataContentObjs?.FirstOrDefault(m => m.FieldName == "MembersNumTo")?.FieldValues;
                 var membersNumFrom = resultItem.MetadataContentObjs?.FirstOrDefault(m => m.FieldName == "MembersNumFrom")?.FieldValues;
 
-                var resultObj = cooperativeInfo.Where(x =>
+                var cooperativesInScale = cooperativeInfo.Where(x =>
                 {
                     // If either bound of a band is missing or not numeric, that band counts 0.
                     // Cooperatives whose MemberQuantity is not numeric fall into no band.
@@ -200,7 +200,7 @@ namespace GALREVAN.ProductTraceability.ExtendBusiness.Cooperatives
                 cooperativeScale.Add(new ETLGenteralResponse
                 {
                     Label = resultItem.Name,
-                    Value = resultObj.Count(),
+                    Value = cooperativesInScale.Count(),
                 });
             }
 

@@ -87,15 +87,15 @@ GROUP BY m3.StringValue,m1.StringValue
             {
                 // Wards are matched by exact string equality on the name, so any difference in
                 // case or spacing leaves the ward at its defaults.
-                var models = result.FirstOrDefault(x => x.WardName == craftVillage.Key);
-                if (models != null)
+                var wardEntity = result.FirstOrDefault(x => x.WardName == craftVillage.Key);
+                if (wardEntity != null)
                 {
                     foreach (var category in categoryEntities)
                     {
                         var add = craftVillage.FirstOrDefault(x => x.Code == category.Code);
                         if (add != null)
                         {
-                            models.CraftVillages[category.Code] = add.Total;
+                            wardEntity.CraftVillages[category.Code] = add.Total;
                         }
 
                     }

@@ -16,10 +16,10 @@ namespace GALREVAN.ProductTraceability.ExtendBusiness.ETLCraftVillage
         private readonly IETLCraftVillageRepository _etlcraftVillageRepository;
         private readonly TraceabilityExtendDbConext _dbContext;
         private readonly INodeService _nodeService;
-        public ETLCraftVillageService(IETLCraftVillageRepository etlcraftVillageRepository, TraceabilityExtendDbConext dbConext, INodeService nodeService)
+        public ETLCraftVillageService(IETLCraftVillageRepository etlcraftVillageRepository, TraceabilityExtendDbConext dbContext, INodeService nodeService)
         {
             _etlcraftVillageRepository = etlcraftVillageRepository;
-            _dbContext = dbConext;
+            _dbContext = dbContext;
             _nodeService = nodeService;
         }
 

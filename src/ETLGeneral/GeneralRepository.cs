@@ -204,8 +204,8 @@ namespace GALREVAN.ProductTraceability.ExtendBusiness.ETLGeneral
                 {
                     using (var scope = _serviceProvider.CreateScope())
                     {
-                        var newnode = scope.ServiceProvider.GetRequiredService<FileMngDataContext>();
-                        var data = await newnode.NodeEntities.Where(x => applicationIds.Contains(x.ApplicationId) && x.Type == type && !x.IsDeleted).ToListAsync();
+                        var nodeContext = scope.ServiceProvider.GetRequiredService<FileMngDataContext>();
+                        var data = await nodeContext.NodeEntities.Where(x => applicationIds.Contains(x.ApplicationId) && x.Type == type && !x.IsDeleted).ToListAsync();
                         Console.WriteLine("dataCount: " + data.Count.ToString());
                     }
                 }
@@ -222,8 +222,8 @@ namespace GALREVAN.ProductTraceability.ExtendBusiness.ETLGeneral
         /// </summary>
         public async Task<List<string>> CheckRoleWardCodeAsync(List<string> codes)
         {
-            var datas = await _dataContext.WardV2s.Where(x => codes.Contains(x.WardCode)).ToListAsync();
-            return datas.Select(x => x.WardCode).ToList();
+            var wards = await _dataContext.WardV2s.Where(x => codes.Contains(x.WardCode)).ToListAsync();
+            return wards.Select(x => x.WardCode).ToList();
         }
 
         [Obsolete("Use CheckRoleWardCodeAsync instead.")]

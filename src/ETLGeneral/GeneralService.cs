@@ -392,13 +392,13 @@ public class GeneralService : IGeneralService
 
         var wards = await ListAllWardByProvincialCode("20");
 
-        var listGroupEnterprise = new List<ETLGeneralEntity>();
+        var listOperationalStatus = new List<ETLGeneralEntity>();
 
         foreach (var category in groupEnterprise)
         {
             foreach (var ward in wards)
             {
-                var new1 = enterprises.Count(x =>
+                var newlyEstablished = enterprises.Count(x =>
                 {
                     // Check if the enterprise's FieldOfActivity matches the current category ID.
                     if (MatchLocationValue(x.Ward, ward) &&
@@ -427,16 +427,16 @@ public class GeneralService : IGeneralService
             }
             return false;
         });
-                listGroupEnterprise.Add(new ETLGeneralEntity
+                listOperationalStatus.Add(new ETLGeneralEntity
                 {
                     Paramater1 = category.Name,
                     Paramater2 = "New",
-                    Values = new1,
+                    Values = newlyEstablished,
                     Type = "operational-status",
                     WardCode = ward.WardCode
 
                 });
-                listGroupEnterprise.Add(new ETLGeneralEntity
+                listOperationalStatus.Add(new ETLGeneralEntity
                 {
                     Paramater1 = category.Name,
                     Paramater2 = "Dissolution",
@@ -447,7 +447,7 @@ public class GeneralService : IGeneralService
             }
         }
 
-        return listGroupEnterprise.Any() ? await _generalRepository.SaveAsync(listGroupEnterprise) : null;
+        return listOperationalStatus.Any() ? await _generalRepository.SaveAsync(listOperationalStatus) : null;
     }
 
     /// <summary>

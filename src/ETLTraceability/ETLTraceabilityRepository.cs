@@ -18,7 +18,7 @@ namespace GALREVAN.ProductTraceability.ExtendBusiness.ETLTraceability
         /// </summary>
         public virtual async Task<IEnumerable<TraceabilityResponse>> GetAllAync(ETLTraceabilityQueryModel model)
         {
-            var rsls = new List<TraceabilityResponse>();
+            var responses = new List<TraceabilityResponse>();
             // Typed as IEnumerable, the later Where calls run in memory after the rows of this
             // type are loaded, not in SQL.
             IEnumerable<ETLTraceabilityEntity> data = _dbContext.ETLTraceability.Where(x => x.Type == model.Type);
@@ -47,7 +47,7 @@ namespace GALREVAN.ProductTraceability.ExtendBusiness.ETLTraceability
                 // response with value 7.
                 foreach (var group in dataResponse.GroupBy(item => new { item.Label, item.Type}))
                 {
-                    rsls.Add(new TraceabilityResponse() { 
+                    responses.Add(new TraceabilityResponse() { 
                         Label = group.Key?.Label,
                         Type = group.Key?.Type,
                         Value = group.Sum(item => item.Value) // Sum up the Values
@@ -55,7 +55,7 @@ namespace GALREVAN.ProductTraceability.ExtendBusiness.ETLTraceability
                 }
             }
             // Query the database and return the data in the IEnumerable
-            return rsls;
+            return responses;
         }
 
         /// <summary>

@@ -331,11 +331,11 @@ namespace GALREVAN.ProductTraceability.ExtendBusiness.ETLTraceability
         {
             List<ETLTraceabilityEntity> listQRMonth = new List<ETLTraceabilityEntity>();
             List<int> allMonths = Enumerable.Range(1, 12).ToList();
-            var QREntity = await _generalRepository.ListAllQRAsync(applicationIds);
+            var qrEntities = await _generalRepository.ListAllQRAsync(applicationIds);
             foreach (var applicationId in applicationIds)
             {
                 string wardCode = await GetWardCodeByApplicatonId(applicationId);
-                var listModifiedDate = QREntity
+                var listModifiedDate = qrEntities
                     .Where(x => x.ApplicationId == applicationId)
                     .Select(x => x.LastModifiedOnDate)
                     .Where(d => d != null);

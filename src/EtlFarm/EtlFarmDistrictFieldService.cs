@@ -83,9 +83,9 @@ GROUP BY ""WardId"",""WardName""
 
             // Rows are seeded from every ward under province code "20", so wards with no farms
             // still get a row of default counts.
-            IEnumerable<WardV2> districts = await _wardV2Repository.FindByProvideCodeAsync("20");
+            IEnumerable<WardV2> wards = await _wardV2Repository.FindByProvideCodeAsync("20");
 
-            List<EtlFarmDistrictFieldEntity> entities = districts
+            List<EtlFarmDistrictFieldEntity> entities = wards
                 .Select(x => new EtlFarmDistrictFieldEntity()
                 {
                     WardName = x.Name,

@@ -39,10 +39,10 @@ namespace GALREVAN.ProductTraceability.ExtendBusiness.EtlFarm
 
                 // Same application, UTC day and field give the same Id, so runs within one UTC day
                 // collide on Id while a new day gives a new one.
-                Guid GeneratedId = GuidUtils.GenerateGuidFromString($"{applicationId}-{DateTime.UtcNow.ToString("yyyy-MM-dd")}-{item.FieldId}");
+                Guid generatedId = GuidUtils.GenerateGuidFromString($"{applicationId}-{DateTime.UtcNow.ToString("yyyy-MM-dd")}-{item.FieldId}");
 
-                item.Id = GeneratedId;
-                existItem = await _dbContext.EtlFarmFieldEntities.FirstOrDefaultAsync(x => x.Id == GeneratedId);
+                item.Id = generatedId;
+                existItem = await _dbContext.EtlFarmFieldEntities.FirstOrDefaultAsync(x => x.Id == generatedId);
 
                 // A row stored under this Id (earlier the same UTC day) is updated; otherwise the item
                 // is added.

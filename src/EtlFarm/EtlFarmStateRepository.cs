@@ -27,18 +27,18 @@ namespace GALREVAN.ProductTraceability.ExtendBusiness.EtlFarm
             List<EtlFarmStateEntity> result = new List<EtlFarmStateEntity>();
             foreach (EtlFarmStateEntity item in etlFarmStateReportEntities)
             {
-                EtlFarmStateEntity? exitEntity = null;
+                EtlFarmStateEntity? existEntity = null;
 
                 // Same application, UTC day and name give the same Id, so one row per state per
                 // day.
-                Guid GeneratedId = GuidUtils.GenerateGuidFromString($"{applicationId}-{DateTime.UtcNow.ToString("yyyy-MM-dd")}-{item.Name.ToUniqueName()}");
+                Guid generatedId = GuidUtils.GenerateGuidFromString($"{applicationId}-{DateTime.UtcNow.ToString("yyyy-MM-dd")}-{item.Name.ToUniqueName()}");
 
-                item.Id = GeneratedId;
-                exitEntity = await _dbContext.EtlFarmStateReportEntities.FirstOrDefaultAsync(x => x.Id == GeneratedId);
+                item.Id = generatedId;
+                existEntity = await _dbContext.EtlFarmStateReportEntities.FirstOrDefaultAsync(x => x.Id == generatedId);
 
                 // A row stored under this Id (earlier the same UTC day) is updated; otherwise the item
                 // is added.
-                if (exitEntity is null)
+                if (existEntity is null)
                 {
                     _dbContext.EtlFarmStateReportEntities.Add(item);
                     result.Add(item);
@@ -46,13 +46,13 @@ namespace GALREVAN.ProductTraceability.ExtendBusiness.EtlFarm
 
                 else
                 {
-                    exitEntity.Total = item.Total;
-                    exitEntity.Name = item.Name;
-                    exitEntity.Percentage = item.Percentage;
-                    exitEntity.LastModifiedOnDate = item.LastModifiedOnDate;
-                    exitEntity.LastModifiedByUserId = item.LastModifiedByUserId;
+                    existEntity.Total = item.Total;
+                    existEntity.Name = item.Name;
+                    existEntity.Percentage = item.Percentage;
+                    existEntity.LastModifiedOnDate = item.LastModifiedOnDate;
+                    existEntity.LastModifiedByUserId = item.LastModifiedByUserId;
 
-                    result.Add(exitEntity);
+                    result.Add(existEntity);
 
                 }
             }

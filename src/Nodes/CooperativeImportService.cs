@@ -138,14 +138,14 @@ namespace GALREVAN.ProductTraceability.ExtendBusiness.Nodes
             string source = _environment.WebRootPath;
             string template = "ExcelTemplate";
 
-            using (FileStream template_document = new FileStream(Path.Combine(Path.Combine(source, template), "Template_import_BCTK.xlsx"), FileMode.Open))
+            using (FileStream templateDocument = new FileStream(Path.Combine(Path.Combine(source, template), "Template_import_BCTK.xlsx"), FileMode.Open))
             {
-                template_document.Position = 0;
+                templateDocument.Position = 0;
 
                 MemoryStream stream = new MemoryStream();
 
                 //Write the stream.
-                XSSFWorkbook doc = new XSSFWorkbook(template_document, false);
+                XSSFWorkbook doc = new XSSFWorkbook(templateDocument, false);
                 // Passing true (leaveOpen) keeps the memory stream open after writing so it can
                 // still be returned, rewound to its start.
                 doc.Write(stream, true);

@@ -33,14 +33,14 @@ namespace GALREVAN.ProductTraceability.ExtendBusiness.Nodes
                 var memberName = GetValueOfMetadata("MemberName", node);
                 // A missing or non-integer "TotalScore" leaves the score at 0 instead of rejecting
                 // the node.
-                int.TryParse(GetValueOfMetadata("TotalScore", node), out var totalscore);
+                int.TryParse(GetValueOfMetadata("TotalScore", node), out var totalScore);
                 // Nodes without a member name are left out of the report.
                 if(!string.IsNullOrEmpty(memberName))
                 {
                     result.Add(new SatisfactionLevelReportResponseModel
                     {
                         MemberName = memberName,
-                        Score = totalscore
+                        Score = totalScore
                     });
                 }
             }
