@@ -310,12 +310,11 @@ namespace GALREVAN.ProductTraceability.ExtendBusiness.Cooperatives
         public virtual async Task<IEnumerable<ETLGenteralResponse>> GetByModelAsync(IEnumerable<Guid> applicationIds, CooperativeStatisticQueryModel model, RequestUser actor)
         {
             var cooperativeInfo = await GetRespartnerByWards(applicationIds, model, actor);
-            var cooperativeModel = cooperativeInfo;
 
             return (await _generalRepository.ListAllCategoriesAsync(new Guid[] { _applicationRoot.ApplicationIdRoot }, new List<string> { "category-cooperative-model" })).Select(category => new ETLGenteralResponse
             {
                 Label = category.Name,
-                Value = cooperativeModel.Count(x => x.MetadataObj != null && x.MetadataObj.FirstOrDefault(m => m != null && m.FieldName == "Model")?.FieldValues == category.Id.ToString())
+                Value = cooperativeInfo.Count(x => x.MetadataObj != null && x.MetadataObj.FirstOrDefault(m => m != null && m.FieldName == "Model")?.FieldValues == category.Id.ToString())
             });
         }
 
@@ -402,7 +401,6 @@ namespace GALREVAN.ProductTraceability.ExtendBusiness.Cooperatives
 
                     return (object)row;
                 })
-                .Cast<object>()
                 .ToList();
         }
     }

@@ -93,8 +93,7 @@ namespace GALREVAN.ProductTraceability.ExtendBusiness.ETLCraftVillage
                     && (m.MetadataObj.Find(i => i.FieldName == "Classification")?.FieldValues ?? "") == etlcraftVillage.Classify).Count();
                 // Keeps the first entity for each Name and Classify pair, so each occupation
                 // appears once per classification.
-                var isExist = res?.Any(item => item.Name == etlcraftVillage.Name && item.Classify == etlcraftVillage.Classify);
-                if (!isExist.Value)
+                if (!res.Any(item => item.Name == etlcraftVillage.Name && item.Classify == etlcraftVillage.Classify))
                 {
                     res.Add(etlcraftVillage);
                 }

@@ -144,11 +144,10 @@ namespace GALREVAN.ProductTraceability.ExtendBusiness.ETLGeneral
         /// </summary>
         public virtual async Task<IEnumerable<SystemApplication>> ListAllApplicationAsync(Guid applicationId)
         {
-            var parmater = new ApplicationQueryModel
+            return await _applicationRepository.ListAsync(new ApplicationQueryModel
             {
                 ParentId = applicationId,
-            };
-            return await _applicationRepository.ListAsync(parmater);
+            });
         }
 
         /// <summary>

@@ -295,12 +295,11 @@ namespace GALREVAN.ProductTraceability.ExtendBusiness.ETLTraceability
                         // field's value equals the category Id as a string; products with no such
                         // field, or with a value in another format, are counted under no category.
                         var productTemplates = listProductTmpl.Where(x => x.ApplicationId == applicationId && x.MetadataContentObjs.FirstOrDefault(m => m.FieldName == "ProductType")?.FieldValues == category.Id.ToString());
-                        var count = productTemplates?.Count();
 
                         listProductTmplStatistic.Add(new ETLTraceabilityEntity
                         {
                             Paramater1 = category.Name,
-                            Values = count ?? 0,
+                            Values = productTemplates.Count(),
                             Type = "product-type",
                             WardCode = wardCode,
                             ApplicationId = applicationId
@@ -319,8 +318,7 @@ namespace GALREVAN.ProductTraceability.ExtendBusiness.ETLTraceability
             var application = await _dbContext.Applications.FirstOrDefaultAsync(x => x.Id == applicationId);
             // Reads the "fieldValues" entry from the application metadata and returns null when
             // the application is not found or has no metadata.
-            string wardCode = application?.MetadataObj?["fieldValues"];
-            return wardCode;
+            return application?.MetadataObj?["fieldValues"];
         }
 
 
