@@ -57,7 +57,8 @@ namespace ExtendBusiness.Tests
             host.Save<MussuranaPostgresDbContext>(Enumerable.Range(0, 20).Select(_ => new Farm { Id = Guid.NewGuid(), ApplicationId = host.AppA, WardId = host.Ward1.Id.ToString() }).ToArray());
             host.Save<TraceabilityExtendDbConext>(
                 new ETLGeneralEntity { Paramater1 = "stale", Values = 9, Type = "total-statistics", ApplicationId = host.AppB },
-                new ETLGeneralEntity { Paramater1 = "kept", Values = 9, Type = "cooperative-member" });
+                new ETLGeneralEntity { Paramater1 = "kept", Values = 9, Type = "cooperative-member" },
+                new ETLGeneralEntity { Paramater1 = "cũ", Values = 99, Type = "group-enterprise", WardCode = "20101" });
             var service = host.Get<IGeneralService>();
 
             var saved = (await service.RefreshAsync(new[] { host.AppA, host.AppB })).ToList();
@@ -84,6 +85,14 @@ namespace ExtendBusiness.Tests
                 ["Tổng số trang trại|farm-infomation"] = 23
             }, Sums(await service.GetAllAync("total-statistics", super)));
             Assert.Equal(9, Assert.Single(await service.GetAllAync("cooperative-member", super)).Value);
+
+            // Rows without an application are replaced too: a second refresh reads as one.
+            await service.RefreshAsync(new[] { host.AppA, host.AppB });
+            foreach (var type in new[] { "group-enterprise", "operational-status" })
+            {
+                Assert.Equal(saved.Where(x => x.Type == type).GroupBy(x => $"{x.Paramater1}|{x.Paramater2}").ToDictionary(g => g.Key, g => g.Sum(x => x.Values)),
+                    Sums(await service.GetAllAync(type, super)));
+            }
         }
 
         [Fact]

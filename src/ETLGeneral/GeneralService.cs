@@ -52,8 +52,9 @@ public class GeneralService : IGeneralService
 
     public virtual async Task<IEnumerable<ETLGeneralEntity>> RefreshAsync(IEnumerable<Guid> applicationIds)
     {
-        // All four statistic types of these applications, and the farm total under the root
-        // application, are deleted before any is rebuilt. If a later step throws, the deleted
+        // All four statistic types of these applications, the group-enterprise and
+        // operational-status rows, which carry no application, and the farm total under the root
+        // application are deleted before any is rebuilt. If a later step throws, the deleted
         // rows stay gone and only the steps that already finished have been saved.
         await _generalRepository.DeleteByTypeAsync(new List<string>
         {
@@ -63,6 +64,7 @@ public class GeneralService : IGeneralService
             "operational-status"
         }, applicationIds);
         await _generalRepository.DeleteByTypeAsync(new List<string> { "total-statistics" }, new[] { _applicationRoot.ApplicationIdRoot });
+        await _generalRepository.DeleteByTypeAsync(new List<string> { "group-enterprise", "operational-status" }, new[] { Guid.Empty });
 
         var generals = new List<ETLGeneralEntity>();
 
